@@ -25,6 +25,7 @@ namespace SharedNotes
 			minimap.Paint     += new PaintEventHandler(Minimap_Paint);
 			minimap.ResumeLayout ( false ) ;
 			minimapRenderer = new Microsoft.Ink.Renderer();
+			minimapRenderer.Move(sn.note2.ScrollPosition.X, sn.note2.ScrollPosition.Y);
 
             // Six steps of 0.8 start the map zoomed out to about 0.262 (0.8^6), the same as
             // calling zoomout six times from 1.0.

@@ -4,7 +4,6 @@ using Agilix.Ink.Note;
 using Agilix.Ink;
 using Microsoft.StylusInput;
 using Microsoft.StylusInput.PluginData;
-using Microsoft.StylusInput.InkCollectorInternal;
 using Microsoft.Ink;
 using MyNote;
 namespace SharedNotes

@@ -111,10 +111,6 @@ namespace SharedNotes
 			clientsInk = new Hashtable(); 
 			pendingInk = new Hashtable();
 			clientsNameToIP = new Hashtable();
-			inkDataPacket = new InkDataPacket();
-			deleteDataPacket = new DeleteStrokePacket();
-			moveDataPacket = new MoveStrokePacket();
-			sendingThread=new Thread(new ThreadStart(SendingThreadStart));  
 			filteredIPs = new ArrayList();
 			navButton = new Bitmap(GetType(), "Resources.navigate");
 
@@ -124,19 +120,34 @@ namespace SharedNotes
 			usernameInput=new frmUserNameInput();
 			usernameInput.ShowDialog();
 			name=usernameInput.txtName.Text;
-			connectionManager = new ConnectionManager(name, HandleProcessPacket,  args);
-			connectionManager.ConnectionChanged += new ConnectionManager.ConnectionChangedHandler(connectionManager_ConnectionChanged);
-			connectionManager.ConnectionLost +=new ConnectionManager.ConnectionLostHandler(connectionManager_ConnectionLost);
+			lblName.Text = name;
+			connectionManager = new ConnectionManager(this, name);
+			connectionManager.ConnectionChanged += new ConnectionChangeEventHandler(connectionManager_ConnectionChanged);
+			connectionManager.ConnectionLost +=new ConnectionLostEventHandler(connectionManager_ConnectionLost);
+			string localIP = connectionManager.getLocalIP().ToString();
+			inkDataPacket = new InkDataPacket(localIP, note2.InkWidth, note2.InkColor, packetPropertyCount);
+			deleteDataPacket = new DeleteStrokePacket(localIP, packetPropertyCount, InkOverlayEraserMode.StrokeErase, 150);
+			moveDataPacket = new MoveStrokePacket(localIP, Rectangle.Empty);
 		    
-			colorPacket=new ColorPacket();
+			colorPacket=new ColorPacket(localIP, Rectangle.Empty);
+			sendingThread=new Thread(new ThreadStart(SendingThreadStart));  
+			sendingThread.IsBackground = true;
+			sendingThread.Start();
+			clientConnect = new ClientConnect();
 			documentName = "Document1";
 			
-			miniMap = new MapNavigation(300, 420, 200, connectionManager.getLocalIP().ToString()); 
-			miniMap.setMain(this);
-			miniMap.Parent = pnlMinimap;
-			miniMap.Dock = DockStyle.Fill;
+			miniMap = new MapNavigation(pnlMinimap, this); 
 			oldPoint = new Point(0,0);
-			miniMap.StrokeArray = clientsInk;
+			staticRenderer.Move(note2.ScrollPosition.X, note2.ScrollPosition.Y);
+			note2.sharedNotes_StylusDown += new StylusEventHandler(note2_sharedNotes_StylusDown);
+			note2.sharedNotes_Packets += new StylusEventHandler(note2_sharedNotes_Packets);
+			note2.sharedNotes_StylusUp += new StylusEventHandler(note2_sharedNotes_StylusUp);
+			noteToolbar1.StylusState.ModeChanged += new EventHandler(StylusState_ModeChanged);
+			if (args.Length > 0) {
+				openFile(args[0]);
+			}
+			note2.Ink.InkAdded += new StrokesEventHandler(Ink_InkAdded);
+			note2.Ink.InkDeleted += new StrokesEventHandler(Ink_InkDeleted);
 
 			this.SetStyle(ControlStyles.UserPaint |
 				ControlStyles.DoubleBuffer |
@@ -356,6 +367,13 @@ namespace SharedNotes
     this.note2.TabIndex = 9;
     this.note2.Text = "note2";
     this.note2.Transparency = false;
+    this.note2.Paint += new System.Windows.Forms.PaintEventHandler(this.note2_Paint);
+    this.note2.Enter += new System.EventHandler(this.note2_Enter);
+    this.note2.MouseDown += new System.Windows.Forms.MouseEventHandler(this.note2_MouseDown);
+    this.note2.MouseMove += new System.Windows.Forms.MouseEventHandler(this.note2_MouseMove);
+    this.note2.KeyDown += new System.Windows.Forms.KeyEventHandler(this.note2_KeyDown);
+    this.note2.SelectionChanged += new Agilix.Ink.SelectionEventHandler(this.note2_SelectionChanged);
+    this.note2.Invalidated += new System.Windows.Forms.InvalidateEventHandler(this.note2_Invalidated);
     // 
     // panel2
     // 
@@ -490,6 +508,7 @@ namespace SharedNotes
     this.listUsersPrivacy.Name = "listUsersPrivacy";
     this.listUsersPrivacy.Size = new System.Drawing.Size(168, 244);
     this.listUsersPrivacy.TabIndex = 0;
+    this.listUsersPrivacy.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.listUsersPrivacy_ItemCheck);
     // 
     // b_zoomout
     // 
@@ -534,6 +553,9 @@ namespace SharedNotes
     this.Name = "SharedNotes";
     this.Text = "SharedNotes";
     this.Load += new System.EventHandler(this.SharedNotes_Load);
+    this.Paint += new System.Windows.Forms.PaintEventHandler(this.SharedNotes_Paint);
+    this.Resize += new System.EventHandler(this.SharedNotes_Resize);
+    this.Closing += new System.ComponentModel.CancelEventHandler(this.SharedNotes_Closing);
     this.panel2.ResumeLayout(false);
     ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel1)).EndInit();
     ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel2)).EndInit();
@@ -876,6 +898,26 @@ namespace SharedNotes
 
 		#region NOTE EVENT HANDLERS
 
+		private void note2_sharedNotes_StylusDown(object sender, StylusDataBase e)
+		{
+			if ( inkMode == InkMode.NAV_MODE || inkMode == InkMode.SELECT_NAV_MODE) {
+				return;
+			}
+			StylusMode mode = noteToolbar1.StylusState.StylusMode;
+
+			if (mode is EraserMode) {
+				deleteDataPacket.addPacket(e.GetData());
+			} else if (mode is PenMode || mode is HighlighterMode) {
+				lock(inkDataPacket) {
+					inkDataPacket.IsEnd = false;
+					inkDataPacket.Width = note2.InkWidth;
+					inkDataPacket.Color = mode is HighlighterMode ? note2.HighlightColor : note2.InkColor;
+					inkDataPacket.Mode = mode is HighlighterMode ? SharedNotesInkMode.HighlighterMode : SharedNotesInkMode.PenMode;
+					inkDataPacket.addPacket(e.GetData());
+				}
+			}
+		}
+
 		private void note2_sharedNotes_Packets(object sender, StylusDataBase e)
 		{
 			if(inkMode == InkMode.NAV_MODE) {
@@ -1123,6 +1165,10 @@ namespace SharedNotes
 
 		}
 
+		private void note2_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e) {
+			navigateStart(new Point(e.X,e.Y), true);
+		}
+
 		private void note2_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e) {
 			if(  e.Button == System.Windows.Forms.MouseButtons.Left  && inkMode== InkMode.NAV_MODE ){
 				navigateStart(new Point(e.X,e.Y), false);
@@ -1150,6 +1196,40 @@ namespace SharedNotes
 					e.Button.Pushed=true;
 				}				
 			}
+		}
+
+		/// <summary>
+		/// Every propertyCount ints give one point, x then y.
+		/// </summary>
+		private Point[] getPoints(int[] data, int propertyCount) {
+			Point[] points = new Point[data.Length / propertyCount];
+			for (int i = 0; i < points.Length; i++) {
+				points[i] = new Point(data[i * propertyCount], data[i * propertyCount + 1]);
+			}
+			return points;
+		}
+
+		/// <summary>
+		/// Scrolls the note, and the peers' ink drawn by staticRenderer with it.
+		/// </summary>
+		public void moveScrollPositionTo(Point p) {
+			staticRenderer.Move(p.X - note2.ScrollPosition.X, p.Y - note2.ScrollPosition.Y);
+			note2.ScrollPosition = p;
+		}
+
+		/// <summary>
+		/// Scrolls the note by the mouse's movement since the last point; start only takes the point.
+		/// </summary>
+		private void navigateStart(Point p, bool start) {
+			if (!start) {
+				Point from = ptStart, to = p;
+				Graphics g = note2.CreateGraphics();
+				staticRenderer.PixelToInkSpace(g, ref from);
+				staticRenderer.PixelToInkSpace(g, ref to);
+				g.Dispose();
+				moveScrollPositionTo(new Point(note2.ScrollPosition.X + to.X - from.X, note2.ScrollPosition.Y + to.Y - from.Y));
+			}
+			ptStart = p;
 		}
 
 		private void selectionScroll(Point newP) {
@@ -1315,7 +1395,11 @@ namespace SharedNotes
 					return;
 				}
 			}
-			Application.Exit(); 
+			// Answered: the closing that Application.Exit raises asks no more.
+			this.Closing -= new System.ComponentModel.CancelEventHandler(this.SharedNotes_Closing);
+			if (!(e is CancelEventArgs)) {
+				Application.Exit(); 
+			}
 		}
 		
 		private void miSaveAs_Click(object sender, System.EventArgs e) {

@@ -1,3 +1,6 @@
+// Test and run aid: hides the network interfaces from Mono, which gives the host's own name
+// their addresses in place of the one /etc/hosts maps it to. Loaded with LD_PRELOAD, it lets
+// SharedNotes listen on a loopback address (127.0.0.1, or 127.0.0.2 for a second copy).
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stdarg.h>

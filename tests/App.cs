@@ -184,7 +184,7 @@ namespace SharedNotes.Tests
 					}
 				}
 				return false;
-			}, "no " + typeof(T).Name + " came");
+			}, "no " + typeof(T).Name + " came: " + string.Join(",", Array.ConvertAll(Received.ToArray(), delegate(object o) { return o.GetType().Name; })));
 			return found;
 		}
 

@@ -46,6 +46,8 @@ namespace SharedNotes.Tests
 			ui.IsBackground = true;
 			ui.Start();
 			Assert.True(shown.WaitOne(30000), "the window did not open");
+			// the note takes the focus, as a user's first click into it gives it
+			Call("note2_Enter", Window.note2, EventArgs.Empty);
 		}
 
 		/// <summary>Fills in the next dialog of type T that opens, then presses its OK.</summary>
@@ -152,6 +154,7 @@ namespace SharedNotes.Tests
 	public class Peer : IDisposable
 	{
 		public readonly Connection Connection;
+		public string Address;
 		public readonly ArrayList Received = ArrayList.Synchronized(new ArrayList());
 
 		public Peer(Connection connection)
@@ -168,9 +171,28 @@ namespace SharedNotes.Tests
 		public static Peer Join(App app, string name, string address)
 		{
 			Peer peer = new Peer(new Connection(app.LocalIP));
+			peer.Address = address;
 			peer.Connection.Send(new IPAddressPacket(new string[] { address }, true, name));
 			App.Until(delegate { return peer.Received.Count > 0; }, "no answer to the join");
 			return peer;
+		}
+
+		/// <summary>Sends a pen stroke at the note's pixel, and returns it.</summary>
+		public Point[] SendStroke(App app, Point pixel)
+		{
+			Point[] ink = { pixel, new Point(pixel.X + 30, pixel.Y) };
+			app.Run(delegate {
+				using (Graphics g = app.Window.note2.CreateGraphics()) {
+					app.Window.StaticRenderer.PixelToInkSpace(g, ref ink[0]);
+					app.Window.StaticRenderer.PixelToInkSpace(g, ref ink[1]);
+				}
+			});
+			InkDataPacket packet = new InkDataPacket(Address, 300, Color.Blue, 2);
+			packet.addPacket(new int[] { ink[0].X, ink[0].Y, ink[1].X, ink[1].Y });
+			packet.IsEnd = true;
+			Connection.Send(packet);
+			App.Until(delegate { return app.Window.ClientsInk.Contains(Address) && App.Find((Ink) app.Window.ClientsInk[Address], ink) != null; }, "the stroke did not arrive");
+			return ink;
 		}
 
 		public T Wait<T>(Func<T, bool> match) where T : SharedNotesPacket

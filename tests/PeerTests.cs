@@ -117,24 +117,6 @@ namespace SharedNotes.Tests
 			}
 		}
 
-		/// <summary>Sends a pen stroke from peer at the note's pixel, and returns it.</summary>
-		Point[] SendStroke(Peer peer, string address, Point pixel)
-		{
-			Point[] ink = { pixel, new Point(pixel.X + 30, pixel.Y) };
-			app.Run(delegate {
-				using (Graphics g = app.Window.note2.CreateGraphics()) {
-					app.Window.StaticRenderer.PixelToInkSpace(g, ref ink[0]);
-					app.Window.StaticRenderer.PixelToInkSpace(g, ref ink[1]);
-				}
-			});
-			InkDataPacket packet = new InkDataPacket(address, 300, Color.Blue, 2);
-			packet.addPacket(new int[] { ink[0].X, ink[0].Y, ink[1].X, ink[1].Y });
-			packet.IsEnd = true;
-			peer.Connection.Send(packet);
-			App.Until(delegate { return app.Window.ClientsInk.Contains(address); }, "the stroke did not arrive");
-			return ink;
-		}
-
 		bool Painted(Point pixel)
 		{
 			return (bool) app.Run(delegate {
@@ -150,7 +132,7 @@ namespace SharedNotes.Tests
 		public void TheFilterHidesAUsersInk()
 		{
 			using (Peer peer = Peer.Join(app, "PeerFilter", "127.0.0.8")) {
-				SendStroke(peer, "127.0.0.8", new Point(300, 300));
+				peer.SendStroke(app, new Point(300, 300));
 				App.Until(delegate { return Lists("PeerFilter"); }, "PeerFilter is not listed");
 				CheckedListBox filter = (CheckedListBox) app.Get("listUsersPrivacy");
 				Assert.True(Painted(new Point(315, 300)));
@@ -167,7 +149,7 @@ namespace SharedNotes.Tests
 		public void ALeavingPeersInkStaysAsPublic()
 		{
 			Peer peer = Peer.Join(app, "PeerLeave", "127.0.0.9");
-			Point[] stroke = SendStroke(peer, "127.0.0.9", new Point(200, 400));
+			Point[] stroke = peer.SendStroke(app, new Point(200, 400));
 			App.Until(delegate { return Lists("PeerLeave"); }, "PeerLeave is not listed");
 			peer.Dispose();
 

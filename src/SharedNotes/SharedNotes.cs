@@ -583,6 +583,11 @@ namespace SharedNotes
 		#region PACKET Handling
 		public void HandleProcessPacket(object sender, SendEventArgs sea)
 		{
+			// Packets arrive on the connections' threads; the window's own thread draws them.
+			if (InvokeRequired) {
+				BeginInvoke(new SendEventHandler(HandleProcessPacket), new object[] {sender, sea});
+				return;
+			}
 			if (sea.Data is InkDataPacket) {
 				ProcessInkPacket((InkDataPacket) sea.Data);
 			} else if (sea.Data is CutPacket) {
@@ -855,6 +860,7 @@ namespace SharedNotes
 						connectionManager.send(deleteDataPacket);
 						Microsoft.Ink.Ink clientsInkCollection = (Microsoft.Ink.Ink) clientsInk["public"];
 						if (clientsInkCollection != null) {
+							Invoke((MethodInvoker) delegate {
 							lock(clientsInkCollection) {
 								ArrayList points = deleteDataPacket.Data;
 			
@@ -873,6 +879,7 @@ namespace SharedNotes
 									this.Refresh();
 								}
 							}
+							});
 						}
 						deleteDataPacket.clearPacket();
 					}

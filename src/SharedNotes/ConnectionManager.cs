@@ -242,6 +242,8 @@ namespace SharedNotes {
 					}
 				}
 
+				// TCPClientConnections first, as send takes it before a failed send's close takes connectionsToKill
+				lock(TCPClientConnections) {
 				lock(connectionsToKill) {
 					foreach(Connection pConn in connectionsToKill) {
 						pConn.KillThreads();
@@ -250,6 +252,7 @@ namespace SharedNotes {
 						}
 					}
 					connectionsToKill.Clear();
+				}
 				}
 			}
 		}

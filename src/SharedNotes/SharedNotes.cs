@@ -1291,6 +1291,10 @@ namespace SharedNotes
 		}
 
 		private void connectionManager_ConnectionChanged(object sender, Hashtable clients) {
+			if (InvokeRequired) {
+				BeginInvoke(new ConnectionChangeEventHandler(connectionManager_ConnectionChanged), new object[] {sender, clients.Clone()});
+				return;
+			}
 			try {
 				lock (clientsNameToIP) {
 					clientsNameToIP = clients;

@@ -98,7 +98,8 @@ namespace SharedNotes.Tests
 				Point[] before = own.GetPoints();
 				app.Tool("Select");
 				app.Drag(new Point(490, 310), new Point(570, 340));
-				peer.Wait<ColorPacket>(delegate(ColorPacket p) { return ((ReconstructedStroke) p.Strokes[0]).Points[0] == before[0]; });
+				// a new selection is sent with its own place, whatever was selected before
+				peer.Wait<ColorPacket>(delegate(ColorPacket p) { return ((ReconstructedStroke) p.Strokes[0]).Points[0] == before[0] && p.SelectionBoundingBox.Contains(before[0]); });
 				app.Drag(new Point(530, 325), new Point(530, 375), new Point(530, 425));
 				app.Tool("Pen");
 				Point[] after = own.GetPoints();

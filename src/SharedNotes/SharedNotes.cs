@@ -372,6 +372,7 @@ namespace SharedNotes
     this.note2.MouseDown += new System.Windows.Forms.MouseEventHandler(this.note2_MouseDown);
     this.note2.MouseMove += new System.Windows.Forms.MouseEventHandler(this.note2_MouseMove);
     this.note2.KeyDown += new System.Windows.Forms.KeyEventHandler(this.note2_KeyDown);
+    this.note2.SelectionChanging += new Agilix.Ink.SelectionEventHandler(this.note2_SelectionChanging);
     this.note2.SelectionChanged += new Agilix.Ink.SelectionEventHandler(this.note2_SelectionChanged);
     this.note2.Invalidated += new System.Windows.Forms.InvalidateEventHandler(this.note2_Invalidated);
     // 
@@ -1351,6 +1352,8 @@ namespace SharedNotes
 
 		private void note2_SelectionChanging(object sender, Agilix.Ink.SelectionEventArgs e)
 		{
+			// a new selection has not been moved from anywhere
+			oldBoundingBox = Rectangle.Empty;
 		}
 
 		private void note2_SelectionChanged(object sender, Agilix.Ink.SelectionEventArgs e)

@@ -135,13 +135,16 @@ namespace SharedNotes.Tests
 				peer.SendStroke(app, new Point(300, 300));
 				App.Until(delegate { return Lists("PeerFilter"); }, "PeerFilter is not listed");
 				CheckedListBox filter = (CheckedListBox) app.Get("listUsersPrivacy");
-				Assert.True(Painted(new Point(315, 300)));
-
-				app.Run(delegate { filter.SetItemChecked(filter.Items.IndexOf("PeerFilter"), true); });
-				Assert.False(Painted(new Point(315, 300)));
-
-				app.Run(delegate { filter.SetItemChecked(filter.Items.IndexOf("PeerFilter"), false); });
-				Assert.True(Painted(new Point(315, 300)));
+				Point on = new Point(315, 300);
+				// in one go on the window's thread, so that no list update from other peers comes between
+				bool[] painted = (bool[]) app.Run(delegate {
+					bool before = Painted(on);
+					filter.SetItemChecked(filter.Items.IndexOf("PeerFilter"), true);
+					bool ticked = Painted(on);
+					filter.SetItemChecked(filter.Items.IndexOf("PeerFilter"), false);
+					return new bool[] { before, ticked, Painted(on) };
+				});
+				Assert.Equal(new bool[] { true, false, true }, painted);
 			}
 		}
 

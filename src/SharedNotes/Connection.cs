@@ -21,6 +21,7 @@ namespace SharedNotes {
 		Thread processReadInfo;
 		Thread readStream;
 		Thread seekConn;
+		bool killed;	//Set to end the threads; Mono cannot always abort them
 
 		IPAddress connectedToAddress;
 		IPAddress ownAddress;
@@ -138,7 +139,7 @@ namespace SharedNotes {
 		/// Thread that continously reads the network stream
 		/// </summary>
 		public void ReadThreadStart() {
-			while(true) {
+			while(!killed) {
 				Thread.Sleep(READ_THREAD_SLEEP);
 				lock(myReadBuffer) {
 					//seek to the end of the read buffer
@@ -170,7 +171,7 @@ namespace SharedNotes {
 		/// and passes them on for processing
 		/// </summary>
 		public void ProcessThreadStart(){
-			while(true) {
+			while(!killed) {
 				Thread.Sleep(this.PROCESS_READ_THREAD_SLEEP);
 				object nextObj = this.GetNextAvailablePacket();
 				if(nextObj != null) {	
@@ -183,7 +184,7 @@ namespace SharedNotes {
 		/// Thread that sends seek information after a sleep to discover others alias
 		/// </summary>
 		public void SeekThreadStart() {
-			while(true) {
+			while(!killed) {
 				Thread.Sleep(SEEK_THREAD_SLEEP);
 				try {
 					Send(new SeekPacket(ownAddress.ToString()));
@@ -292,16 +293,14 @@ namespace SharedNotes {
 		/// Kills all online threads so the client can release resources
 		/// </summary>
 		public void KillThreads() {
+			killed = true;
 			if(processReadInfo != null) {
-				processReadInfo.Abort();
 				processReadInfo = null;
 			}
 			if(readStream != null) {
-				readStream.Abort();
 				readStream = null;
 			}
 			if(seekConn != null) {
-				seekConn.Abort();
 				seekConn = null;
 			}
 		}

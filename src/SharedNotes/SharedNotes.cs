@@ -1047,9 +1047,9 @@ namespace SharedNotes
 			if(openFileDialog1.ShowDialog() == DialogResult.OK ) {
 				if((fileStream = openFileDialog1.OpenFile()) != null) {
 					try {
-						documentName=openFileDialog1.FileName;
 						Agilix.Ink.Note.Document doc = new Agilix.Ink.Note.Document();
 						doc.Load(fileStream);
+						documentName=openFileDialog1.FileName;
 						note2.Document = doc;
 						note2.Ink.InkAdded += new StrokesEventHandler(Ink_InkAdded);
 						note2.Ink.InkDeleted += new StrokesEventHandler(Ink_InkDeleted);

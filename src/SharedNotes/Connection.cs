@@ -21,7 +21,7 @@ namespace SharedNotes {
 		Thread processReadInfo;
 		Thread readStream;
 		Thread seekConn;
-		bool killed;	//Set to end the threads; Mono cannot always abort them
+		volatile bool killed;	//Set to end the threads; Mono cannot always abort them
 
 		IPAddress connectedToAddress;
 		IPAddress ownAddress;

@@ -1409,7 +1409,7 @@ namespace SharedNotes
 					return;
 				}
 			}
-			// Answered: the closing that Application.Exit raises asks no more.
+			// The window closes now: the closing that Application.Exit raises asks no more.
 			this.Closing -= new System.ComponentModel.CancelEventHandler(this.SharedNotes_Closing);
 			if (!(e is CancelEventArgs)) {
 				Application.Exit(); 

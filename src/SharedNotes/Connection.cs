@@ -294,15 +294,9 @@ namespace SharedNotes {
 		/// </summary>
 		public void KillThreads() {
 			killed = true;
-			if(processReadInfo != null) {
-				processReadInfo = null;
-			}
-			if(readStream != null) {
-				readStream = null;
-			}
-			if(seekConn != null) {
-				seekConn = null;
-			}
+			processReadInfo = null;
+			readStream = null;
+			seekConn = null;
 		}
 
 		/// <summary>

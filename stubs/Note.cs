@@ -17,7 +17,8 @@ namespace Agilix.Ink.Note
 		/// <summary>The eraser's reach, in ink units: as far as a peer's stroke erase reaches.</summary>
 		internal const float EraserRadius = 150;
 
-		private static Strokes clipboard;
+		/// <summary>The strokes Copy and Cut took, shared by the notes of the process.</summary>
+		internal static Strokes Clipboard;
 
 		private Overlay overlay = new Overlay();
 		private Document document = new Document();
@@ -269,11 +270,6 @@ namespace Agilix.Ink.Note
 				}
 			}
 			base.OnPaint(e);
-		}
-
-		internal static Strokes Clipboard {
-			get { return clipboard; }
-			set { clipboard = value; }
 		}
 	}
 

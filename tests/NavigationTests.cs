@@ -52,6 +52,33 @@ namespace SharedNotes.Tests
 		}
 
 		[Fact]
+		public void ASelectionDraggedToTheEdgeScrollsTheNote()
+		{
+			Point start = app.Window.note2.ScrollPosition;
+			app.Drag(new Point(150, 400), new Point(200, 410));
+			Stroke stroke = app.Window.note2.Ink.Strokes[app.Window.note2.Ink.Strokes.Count - 1];
+			app.Tool("Select");
+			app.Drag(new Point(140, 390), new Point(210, 420));
+			Point[] path = new Point[20];
+			for (int i = 0; i < path.Length; i++) {
+				path[i] = new Point(175, 405 + i * (app.Window.note2.Height - 415) / (path.Length - 1));
+			}
+			app.Drag(path);
+			Assert.True(app.Window.note2.ScrollPosition.Y < start.Y, "the note did not scroll down");
+			// the stroke lies under the pointer in the peers' renderer too
+			Point first = stroke.GetPoints()[0];
+			app.Run(delegate {
+				using (Graphics g = app.Window.note2.CreateGraphics()) {
+					app.Window.StaticRenderer.InkSpaceToPixel(g, ref first);
+				}
+			});
+			Point expected = new Point(150, path[path.Length - 1].Y - 5);
+			Assert.True(Math.Abs(first.X - expected.X) <= 2 && Math.Abs(first.Y - expected.Y) <= 2, "the peers' ink did not scroll: " + first);
+			app.Tool("Pen");
+			app.Call("moveScrollPositionTo", start);
+		}
+
+		[Fact]
 		public void AMinimapClickMovesTheViewAndZoomShowsTheFactor()
 		{
 			Point start = app.Window.note2.ScrollPosition;

@@ -26,6 +26,16 @@ namespace SharedNotes.Tests
 			return pixel;
 		}
 
+		Point PixelAt(Point ink)
+		{
+			app.Run(delegate {
+				using (Graphics g = app.Window.note2.CreateGraphics()) {
+					app.Window.StaticRenderer.InkSpaceToPixel(g, ref ink);
+				}
+			});
+			return ink;
+		}
+
 		[Fact]
 		public void NavigationDragsScrollOwnAndPeersInkTogether()
 		{
@@ -42,12 +52,7 @@ namespace SharedNotes.Tests
 			Assert.Equal("DRAW_MODE", app.Get("inkMode").ToString());
 			app.Drag(new Point(220, 60), new Point(250, 60));
 			Point drawn = app.Window.note2.Ink.Strokes[app.Window.note2.Ink.Strokes.Count - 1].GetPoints()[0];
-			Assert.Equal(new Point(220, 60), app.Run(delegate {
-				using (Graphics g = app.Window.note2.CreateGraphics()) {
-					app.Window.StaticRenderer.InkSpaceToPixel(g, ref drawn);
-				}
-				return drawn;
-			}));
+			Assert.Equal(new Point(220, 60), PixelAt(drawn));
 			app.Call("moveScrollPositionTo", start);
 		}
 
@@ -66,12 +71,7 @@ namespace SharedNotes.Tests
 			app.Drag(path);
 			Assert.True(app.Window.note2.ScrollPosition.Y < start.Y, "the note did not scroll down");
 			// the stroke lies under the pointer in the peers' renderer too
-			Point first = stroke.GetPoints()[0];
-			app.Run(delegate {
-				using (Graphics g = app.Window.note2.CreateGraphics()) {
-					app.Window.StaticRenderer.InkSpaceToPixel(g, ref first);
-				}
-			});
+			Point first = PixelAt(stroke.GetPoints()[0]);
 			Point expected = new Point(150, path[path.Length - 1].Y - 5);
 			Assert.True(Math.Abs(first.X - expected.X) <= 2 && Math.Abs(first.Y - expected.Y) <= 2, "the peers' ink did not scroll: " + first);
 			app.Tool("Pen");

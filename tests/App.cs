@@ -50,14 +50,14 @@ namespace SharedNotes.Tests
 			Call("note2_Enter", Window.note2, EventArgs.Empty);
 		}
 
-		/// <summary>Fills in the next dialog of type T that opens, then presses its OK.</summary>
+		/// <summary>Fills in the next modal dialog of type T that opens (Form for a message box), then presses its OK.</summary>
 		public static void AnswerDialog<T>(Action<T> fill) where T : Form
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
 			timer.Tick += delegate {
 				foreach (Form f in Application.OpenForms) {
-					if (f is T && f.Visible) {
+					if (f is T && f.Visible && f.Modal) {
 						timer.Stop();
 						fill((T) f);
 						((Button) f.AcceptButton).PerformClick();

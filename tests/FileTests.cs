@@ -38,5 +38,18 @@ namespace SharedNotes.Tests
 				Assert.False(app.Window.note2.Modified);
 			}
 		}
+
+		[Fact]
+		public void ASaveThatFailsIsShownAndTheWindowGoesOn()
+		{
+			bool shown = false;
+			app.Run(delegate {
+				typeof(SharedNotes).GetField("documentName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(app.Window, "/dev/full");
+				App.AnswerDialog<System.Windows.Forms.Form>(delegate { shown = true; });
+			});
+			// the device takes no byte: the save's error is shown, and nothing is thrown past it
+			app.Call("miSave_Click", null, EventArgs.Empty);
+			Assert.True(shown);
+		}
 	}
 }

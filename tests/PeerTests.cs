@@ -191,8 +191,11 @@ namespace SharedNotes.Tests
 				stream.Write(first, 42, first.Length - 42);
 				byte[] second = Frame(new IPAddressPacket(new string[] { "2" }, false, "second"));
 				byte[] third = Frame(new IPAddressPacket(new string[] { "3" }, false, "third"));
+				// a type SharedNotes does not know is not made, and the packets after it still come
+				byte[] unknown = Frame(new UnknownPacket());
 				MemoryStream joined = new MemoryStream();
 				joined.Write(second, 0, second.Length);
+				joined.Write(unknown, 0, unknown.Length);
 				joined.Write(third, 0, third.Length);
 				stream.Write(joined.ToArray(), 0, (int) joined.Length);
 
@@ -202,5 +205,35 @@ namespace SharedNotes.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void AJoinThatIsRefusedLeavesNoThreadsRunning()
+		{
+			// nothing listens on 127.0.0.3; the error shown is answered
+			Connection refused = (Connection) app.Run(delegate {
+				App.AnswerDialog<Form>(delegate { });
+				return new Connection(IPAddress.Parse("127.0.0.3"));
+			});
+			Assert.Equal(ConnectionState.NotConneced, refused.State);
+			foreach (string name in new string[] { "readStream", "processReadInfo", "seekConn" }) {
+				Thread thread = (Thread) typeof(Connection).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(refused);
+				App.Until(delegate { return !thread.IsAlive; }, name + " still runs");
+			}
+		}
+
+		[Fact]
+		public void APeerWithATakenNameStillJoins()
+		{
+			using (Peer first = Peer.Join(app, "Twin", "127.0.0.16"))
+			using (Peer second = Peer.Join(app, "Twin", "127.0.0.17")) {
+				second.SendStroke(app, new Point(350, 120));
+				Assert.True(Lists("Twin"));
+			}
+		}
+	}
+
+	[Serializable]
+	public class UnknownPacket : SharedNotesPacket
+	{
 	}
 }

@@ -109,6 +109,7 @@ namespace SharedNotes {
 				connectedToAddress = ipAddressString;
 			}catch(Exception e) {
 				myState = ConnectionState.NotConneced;
+				killed = true;	//A connection that failed runs no threads
 				MessageBox.Show("Error connecting to server: " + e.Message);
 			}
 			startThreads();
@@ -234,13 +235,14 @@ namespace SharedNotes {
 						myReadBuffer.Read(bytePacket, 0, packetSize);
 						byte[] remaining = new byte[myReadBuffer.Length - (bytes.Length + packetSize)];
 						myReadBuffer.Read(remaining, 0, remaining.Length);
-						myReadBuffer = new MemoryStream();
+						myReadBuffer.SetLength(0);	//The same buffer, as the reader thread locks it
 						myReadBuffer.Write(remaining, 0, remaining.Length);
 						
 
 						try {
 							MemoryStream pStream = new MemoryStream(bytePacket);
 							BinaryFormatter formatter = new BinaryFormatter();
+							formatter.Binder = new PacketBinder();
 							object obj = formatter.Deserialize(pStream);
 							return obj;
 						}catch(SerializationException e) {
@@ -319,5 +321,25 @@ namespace SharedNotes {
 				ConnectionClose(this, args);
 		}
 
+		/// <summary>
+		/// Lets the formatter make only the packets and the types they are made of,
+		/// whatever types a received stream names
+		/// </summary>
+		class PacketBinder : SerializationBinder {
+			static Type[] packetTypes = {typeof(IPAddressPacket), typeof(InkDataPacket), typeof(DeleteStrokePacket),
+				typeof(SeekPacket), typeof(MoveStrokePacket), typeof(CutPacket), typeof(ColorPacket),
+				typeof(ReconstructedStroke), typeof(SharedNotesInkMode), typeof(Microsoft.Ink.InkOverlayEraserMode),
+				typeof(System.Collections.ArrayList), typeof(System.Drawing.Point), typeof(System.Drawing.Rectangle),
+				typeof(System.Drawing.Color)};
+
+			public override Type BindToType(string assemblyName, string typeName) {
+				foreach(Type type in packetTypes) {
+					if(type.FullName == typeName) {
+						return type;
+					}
+				}
+				throw new SerializationException("Not a SharedNotes packet: " + typeName);
+			}
+		}
 	}
 }

@@ -190,7 +190,7 @@ namespace SharedNotes {
 				lock(clientIPs) {
 					lock(nameToIP) {
 						clientIPs.Add(rPacket.getIPAddress()[0]);
-						nameToIP.Add(rPacket.getName(), rPacket.getIPAddress()[0]);
+						nameToIP[rPacket.getName()] = rPacket.getIPAddress()[0];
 						ConnectionChanged(this, nameToIP);
 					}
 				}
@@ -201,7 +201,7 @@ namespace SharedNotes {
 			} else {//Process new ip addresses if they are not in the list
 				string[] ipAddrs = rPacket.getIPAddress();
 				lock(nameToIP) {
-					nameToIP.Add(rPacket.getName(),rPacket.getIPAddress()[0]);
+					nameToIP[rPacket.getName()] = rPacket.getIPAddress()[0];
 					ConnectionChanged(this, nameToIP);
 				}
 				lock(clientIPs) {

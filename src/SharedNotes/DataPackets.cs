@@ -10,11 +10,7 @@ namespace SharedNotes{
 	/// </summary>
 	[Serializable()]public class SharedNotesPacket{
 		public int packet_type;
-		/// <summary>
-		/// Never assigned, so it holds the int default of 0, the same value as INK_DATA_PACKET.
-		/// Receivers cannot tell the two apart by packet_type alone.
-		/// </summary>
-		public static int SEEK_PACKET;
+		public static int SEEK_PACKET = 5;
 		public static int INK_DATA_PACKET = 0;		
 		public static int ERASER_DATA_PACKET = 2;
 		public static int MOVE_DATA_PACKET = 3;

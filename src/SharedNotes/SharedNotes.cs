@@ -810,6 +810,7 @@ namespace SharedNotes
 					}
 				}
 			}
+			myGraphics.Dispose();
 			pendingInk[packet.IpAddress]=pendingPoints;
 
 			if (packet.IsEnd) {
@@ -1021,14 +1022,18 @@ namespace SharedNotes
 					note2.Ink=getAllInkData;
 					note2.Document.Save(saveStream);
 					note2.Modified = false;
-					note2.Ink=inkOld;
 				}
 				
 			} catch(Exception ex) {
 				MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
 			}finally {
+				note2.Ink=inkOld;
 				if (saveStream != null) {
-					saveStream.Close();
+					try {
+						saveStream.Close();
+					} catch(IOException) {
+						// after a failed save, shown above, closing fails to write the rest as well
+					}
 				}
 
 				moveScrollPositionTo(oldScrollPosition);
@@ -1242,8 +1247,10 @@ namespace SharedNotes
 
 		private void selectionScroll(Point newP) {
 			Point oldStart = new Point(0, noteToolbar1.Height), oldEnd = new Point(oldStart.X+note2.Width-btnNavigation.Width , note2.Height-statusBar1.Height);
-			staticRenderer.PixelToInkSpace(note2.CreateGraphics(), ref oldStart);
-			staticRenderer.PixelToInkSpace(note2.CreateGraphics(), ref oldEnd);
+			Graphics g = note2.CreateGraphics();
+			staticRenderer.PixelToInkSpace(g, ref oldStart);
+			staticRenderer.PixelToInkSpace(g, ref oldEnd);
+			g.Dispose();
 			int xLength = oldEnd.X - oldStart.X;
 			int yLength = oldEnd.Y - oldStart.Y;
 			if (newP.X < -note2.ScrollPosition.X + 2000 && oldPoint.X > newP.X) {
@@ -1417,8 +1424,12 @@ namespace SharedNotes
 		}
 		
 		private void miSaveAs_Click(object sender, System.EventArgs e) {
+			string oldName = documentName;
 			documentName  = "Document1";
 			miSave_Click(sender,  e);
+			if (documentName.Equals("Document1")) {
+				documentName = oldName;
+			}
 		}
 
 		private void SharedNotes_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -1457,7 +1468,7 @@ namespace SharedNotes
 				if (sss.DrawingAttributes.Transparency != 255) {
 					int[] addIntegers = sss.GetPacketData();
 					int packetSize = addIntegers.Length/sss.PacketCount;
-					InkDataPacket packet = new InkDataPacket(connectionManager.getLocalIP().ToString(), (int) sss.DrawingAttributes.Width, sss.DrawingAttributes.Color,packetPropertyCount);
+					InkDataPacket packet = new InkDataPacket(connectionManager.getLocalIP().ToString(), (int) sss.DrawingAttributes.Width, sss.DrawingAttributes.Color,packetSize);
 					packet.addPacket(addIntegers);
 					packet.IsEnd=true;
 					if (sss.DrawingAttributes.RasterOperation == Microsoft.Ink.RasterOperation.MaskPen){

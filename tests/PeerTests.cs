@@ -52,7 +52,7 @@ namespace SharedNotes.Tests
 			Peer a = Accept("127.0.0.4", delegate {
 				app.Run(delegate {
 					App.AnswerDialog<ClientConnect>(delegate(ClientConnect d) { d.txtIPAddress.Text = "127.0.0.4"; });
-					app.Call("miJoinSession_Click_1", null, EventArgs.Empty);
+					app.Call("miJoinSession_Click", null, EventArgs.Empty);
 				});
 			});
 			using (a) {

@@ -99,14 +99,14 @@ namespace SharedNotes {
 		/// <summary>
 		/// Constructor connects to the given address and starts the threads
 		/// </summary>
-		/// <param name="ipAddressString"></param>
-		public Connection(IPAddress ipAddressString) {
+		/// <param name="ipAddress"></param>
+		public Connection(IPAddress ipAddress) {
 			myConnection = new TcpClient();
 			myReadBuffer = new MemoryStream();
 			try {
-				myConnection.Connect(ipAddressString, 8221);
+				myConnection.Connect(ipAddress, 8221);
 				myState = ConnectionState.Connected;
-				connectedToAddress = ipAddressString;
+				connectedToAddress = ipAddress;
 			}catch(Exception e) {
 				myState = ConnectionState.NotConneced;
 				killed = true;	//A connection that failed runs no threads

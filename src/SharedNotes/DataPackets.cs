@@ -193,7 +193,7 @@ namespace SharedNotes{
 				packetPropertyCount = value;
 			}
 		}
-		public string IpAdddress
+		public string IpAddress
 		{
 			get{
 				return ipAddress;

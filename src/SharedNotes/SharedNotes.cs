@@ -75,7 +75,7 @@ namespace SharedNotes
 		private InkMode inkMode;
 		
 		public MyNote.SharedNotesNote note2;
-		private System.Windows.Forms.Panel btnNavigation;
+		private System.Windows.Forms.Panel pnlNavigation;
 		private System.Windows.Forms.ToolBarButton Navigation;
 		private System.Windows.Forms.ToolBar toolbarNav;
 		private System.Windows.Forms.MenuItem miExit;
@@ -208,7 +208,7 @@ namespace SharedNotes
     this.statusBarPanel1 = new System.Windows.Forms.StatusBarPanel();
     this.statusBarPanel2 = new System.Windows.Forms.StatusBarPanel();
     this.statusBarPanel3 = new System.Windows.Forms.StatusBarPanel();
-    this.btnNavigation = new System.Windows.Forms.Panel();
+    this.pnlNavigation = new System.Windows.Forms.Panel();
     this.pnlMinimap = new System.Windows.Forms.Panel();
     this.b_zoomin = new System.Windows.Forms.Button();
     this.label1 = new System.Windows.Forms.Label();
@@ -225,7 +225,7 @@ namespace SharedNotes
     ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel1)).BeginInit();
     ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel2)).BeginInit();
     ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel3)).BeginInit();
-    this.btnNavigation.SuspendLayout();
+    this.pnlNavigation.SuspendLayout();
     this.tabControl1.SuspendLayout();
     this.tabPage1.SuspendLayout();
     this.tabPage2.SuspendLayout();
@@ -329,7 +329,7 @@ namespace SharedNotes
     this.miJoinSession.Index = 0;
     this.miJoinSession.Shortcut = System.Windows.Forms.Shortcut.CtrlJ;
     this.miJoinSession.Text = "&Join Session";
-    this.miJoinSession.Click += new System.EventHandler(this.miJoinSession_Click_1);
+    this.miJoinSession.Click += new System.EventHandler(this.miJoinSession_Click);
     // 
     // miHelp
     // 
@@ -404,20 +404,20 @@ namespace SharedNotes
     // 
     this.statusBarPanel1.Text = "Ready";
     // 
-    // btnNavigation
+    // pnlNavigation
     // 
-    this.btnNavigation.BackColor = System.Drawing.SystemColors.Control;
-    this.btnNavigation.Controls.Add(this.pnlMinimap);
-    this.btnNavigation.Controls.Add(this.b_zoomin);
-    this.btnNavigation.Controls.Add(this.label1);
-    this.btnNavigation.Controls.Add(this.tabControl1);
-    this.btnNavigation.Controls.Add(this.b_zoomout);
-    this.btnNavigation.Dock = System.Windows.Forms.DockStyle.Right;
-    this.btnNavigation.ForeColor = System.Drawing.Color.Black;
-    this.btnNavigation.Location = new System.Drawing.Point(552, 55);
-    this.btnNavigation.Name = "btnNavigation";
-    this.btnNavigation.Size = new System.Drawing.Size(200, 518);
-    this.btnNavigation.TabIndex = 7;
+    this.pnlNavigation.BackColor = System.Drawing.SystemColors.Control;
+    this.pnlNavigation.Controls.Add(this.pnlMinimap);
+    this.pnlNavigation.Controls.Add(this.b_zoomin);
+    this.pnlNavigation.Controls.Add(this.label1);
+    this.pnlNavigation.Controls.Add(this.tabControl1);
+    this.pnlNavigation.Controls.Add(this.b_zoomout);
+    this.pnlNavigation.Dock = System.Windows.Forms.DockStyle.Right;
+    this.pnlNavigation.ForeColor = System.Drawing.Color.Black;
+    this.pnlNavigation.Location = new System.Drawing.Point(552, 55);
+    this.pnlNavigation.Name = "pnlNavigation";
+    this.pnlNavigation.Size = new System.Drawing.Size(200, 518);
+    this.pnlNavigation.TabIndex = 7;
     // 
     // pnlMinimap
     // 
@@ -545,7 +545,7 @@ namespace SharedNotes
     this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
     this.ClientSize = new System.Drawing.Size(752, 593);
     this.Controls.Add(this.toolbarNav);
-    this.Controls.Add(this.btnNavigation);
+    this.Controls.Add(this.pnlNavigation);
     this.Controls.Add(this.panel2);
     this.Controls.Add(this.noteToolbar1);
     this.Controls.Add(this.note2);
@@ -561,7 +561,7 @@ namespace SharedNotes
     ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel1)).EndInit();
     ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel2)).EndInit();
     ((System.ComponentModel.ISupportInitialize)(this.statusBarPanel3)).EndInit();
-    this.btnNavigation.ResumeLayout(false);
+    this.pnlNavigation.ResumeLayout(false);
     this.tabControl1.ResumeLayout(false);
     this.tabPage1.ResumeLayout(false);
     this.tabPage2.ResumeLayout(false);
@@ -672,7 +672,7 @@ namespace SharedNotes
 		}
 
 		private void ProcessDeletePacket(DeleteStrokePacket deletePacket) {
-			string ip = deletePacket.IpAdddress;
+			string ip = deletePacket.IpAddress;
 			
 			if ( clientsInk.ContainsKey(ip)) {
 				Microsoft.Ink.Ink clientInk = (Microsoft.Ink.Ink) this.clientsInk[ip];
@@ -1085,10 +1085,10 @@ namespace SharedNotes
 			}
 		}
 
-		public System.Windows.Forms.Panel BtnNavigation
+		public System.Windows.Forms.Panel PnlNavigation
 		{
 			get {
-				return btnNavigation;
+				return pnlNavigation;
 			}
 		}
 
@@ -1246,7 +1246,7 @@ namespace SharedNotes
 		}
 
 		private void selectionScroll(Point newP) {
-			Point oldStart = new Point(0, noteToolbar1.Height), oldEnd = new Point(oldStart.X+note2.Width-btnNavigation.Width , note2.Height-statusBar1.Height);
+			Point oldStart = new Point(0, noteToolbar1.Height), oldEnd = new Point(oldStart.X+note2.Width-pnlNavigation.Width , note2.Height-statusBar1.Height);
 			Graphics g = note2.CreateGraphics();
 			staticRenderer.PixelToInkSpace(g, ref oldStart);
 			staticRenderer.PixelToInkSpace(g, ref oldEnd);
@@ -1278,7 +1278,7 @@ namespace SharedNotes
 			}
 		}
 
-		private void miJoinSession_Click_1(object sender, System.EventArgs e) {
+		private void miJoinSession_Click(object sender, System.EventArgs e) {
 			clientConnect.ShowDialog();
 
 			if(clientConnect.DialogResult==DialogResult.OK){

@@ -637,13 +637,13 @@ namespace SharedNotes
 					Microsoft.Ink.Ink clientInk = (Microsoft.Ink.Ink) clientsInk[ip];
 					ArrayList strokes = colorPacket.Strokes;
 					Rectangle boundingBox = colorPacket.SelectionBoundingBox;
-					foreach (Stroke ss in clientInk.Strokes){
-						if(!ss.Deleted && ss.GetRectangleIntersections(boundingBox).Length>0) {
+					foreach (Stroke stroke in clientInk.Strokes){
+						if(!stroke.Deleted && stroke.GetRectangleIntersections(boundingBox).Length>0) {
 							foreach (ReconstructedStroke r in strokes) {
-								if (r.Points.Length == ss.GetPoints().Length) {
+								if (r.Points.Length == stroke.GetPoints().Length) {
 									Console.WriteLine("delete in move");
-									clientInk.DeleteStroke(ss);
-									clientInk.Strokes.Remove(ss);
+									clientInk.DeleteStroke(stroke);
+									clientInk.Strokes.Remove(stroke);
 									hasNewStroke=true;
 									break;
 								}
@@ -1116,9 +1116,9 @@ namespace SharedNotes
 				while(clientInkEnumerator.MoveNext()) {
 					DictionaryEntry entry=(DictionaryEntry) clientInkEnumerator.Current;
 					Microsoft.Ink.Ink clientInk=(Microsoft.Ink.Ink) entry.Value;
-					foreach(Stroke clientStrokes in clientInk.Strokes) {
-						Stroke newStrokes=allInk.CreateStroke(clientStrokes.GetPoints());
-						newStrokes.DrawingAttributes=clientStrokes.DrawingAttributes;
+					foreach(Stroke clientStroke in clientInk.Strokes) {
+						Stroke newStroke=allInk.CreateStroke(clientStroke.GetPoints());
+						newStroke.DrawingAttributes=clientStroke.DrawingAttributes;
 					}
 				}
 			}
@@ -1381,13 +1381,13 @@ namespace SharedNotes
 					colorPacket.IsSent=false;
 				}
 				colorPacket.clearReconstructedStrokes();
-				Strokes ss = ((StrokeSelection) note2.Selection).GetStrokes();
-				foreach (Stroke sss in ss) {
+				Strokes selected = ((StrokeSelection) note2.Selection).GetStrokes();
+				foreach (Stroke stroke in selected) {
 					SharedNotesInkMode mode = SharedNotesInkMode.PenMode;
-					if (sss.DrawingAttributes.RasterOperation == Microsoft.Ink.RasterOperation.MaskPen){
+					if (stroke.DrawingAttributes.RasterOperation == Microsoft.Ink.RasterOperation.MaskPen){
 						mode=SharedNotesInkMode.HighlighterMode;
 					}
-					ReconstructedStroke s = new ReconstructedStroke(sss.GetPoints(), (int) sss.DrawingAttributes.Width, sss.DrawingAttributes.Color, mode);
+					ReconstructedStroke s = new ReconstructedStroke(stroke.GetPoints(), (int) stroke.DrawingAttributes.Width, stroke.DrawingAttributes.Color, mode);
 					colorPacket.addReconstructedStroke(s);
 				}
 			}
@@ -1444,13 +1444,13 @@ namespace SharedNotes
 		private void miCut_Click(object sender, System.EventArgs e) {
 			if (!note2.Selection.IsEmpty){
 				CutPacket cutPacket = new CutPacket(connectionManager.getLocalIP().ToString(), note2.SelectionBoundingBox);
-				Strokes ss = ((StrokeSelection) note2.Selection).GetStrokes();
-				foreach (Stroke sss in ss) {
+				Strokes selected = ((StrokeSelection) note2.Selection).GetStrokes();
+				foreach (Stroke stroke in selected) {
 					SharedNotesInkMode mode = SharedNotesInkMode.PenMode;
-					if (sss.DrawingAttributes.RasterOperation == Microsoft.Ink.RasterOperation.MaskPen){
+					if (stroke.DrawingAttributes.RasterOperation == Microsoft.Ink.RasterOperation.MaskPen){
 						mode=SharedNotesInkMode.HighlighterMode;
 					}
-					ReconstructedStroke s = new ReconstructedStroke(sss.GetPoints(), (int) sss.DrawingAttributes.Width, sss.DrawingAttributes.Color, mode);
+					ReconstructedStroke s = new ReconstructedStroke(stroke.GetPoints(), (int) stroke.DrawingAttributes.Width, stroke.DrawingAttributes.Color, mode);
 					cutPacket.addReconstructedStroke(s);
 				}
 
@@ -1463,15 +1463,15 @@ namespace SharedNotes
 			note2.SelectNone();
 			note2.ExecuteCommand(new PasteCommand());
  
-			Strokes ss = ((StrokeSelection) note2.Selection).GetStrokes();
-			foreach (Stroke sss in ss) {
-				if (sss.DrawingAttributes.Transparency != 255) {
-					int[] addIntegers = sss.GetPacketData();
-					int packetSize = addIntegers.Length/sss.PacketCount;
-					InkDataPacket packet = new InkDataPacket(connectionManager.getLocalIP().ToString(), (int) sss.DrawingAttributes.Width, sss.DrawingAttributes.Color,packetSize);
+			Strokes selected = ((StrokeSelection) note2.Selection).GetStrokes();
+			foreach (Stroke stroke in selected) {
+				if (stroke.DrawingAttributes.Transparency != 255) {
+					int[] addIntegers = stroke.GetPacketData();
+					int packetSize = addIntegers.Length/stroke.PacketCount;
+					InkDataPacket packet = new InkDataPacket(connectionManager.getLocalIP().ToString(), (int) stroke.DrawingAttributes.Width, stroke.DrawingAttributes.Color,packetSize);
 					packet.addPacket(addIntegers);
 					packet.IsEnd=true;
-					if (sss.DrawingAttributes.RasterOperation == Microsoft.Ink.RasterOperation.MaskPen){
+					if (stroke.DrawingAttributes.RasterOperation == Microsoft.Ink.RasterOperation.MaskPen){
 						packet.Mode=SharedNotesInkMode.HighlighterMode;
 					}
 					connectionManager.send(packet);
@@ -1519,13 +1519,13 @@ namespace SharedNotes
 				}
 
 				CutPacket cutPacket = new CutPacket(connectionManager.getLocalIP().ToString(), note2.SelectionBoundingBox);
-				Strokes ss = ((StrokeSelection) note2.Selection).GetStrokes();
-				foreach (Stroke sss in ss) {
+				Strokes selected = ((StrokeSelection) note2.Selection).GetStrokes();
+				foreach (Stroke stroke in selected) {
 					SharedNotesInkMode mode = SharedNotesInkMode.PenMode;
-					if (sss.DrawingAttributes.RasterOperation == Microsoft.Ink.RasterOperation.MaskPen){
+					if (stroke.DrawingAttributes.RasterOperation == Microsoft.Ink.RasterOperation.MaskPen){
 						mode=SharedNotesInkMode.HighlighterMode;
 					}
-					ReconstructedStroke s = new ReconstructedStroke(sss.GetPoints(), (int) sss.DrawingAttributes.Width, sss.DrawingAttributes.Color, mode);
+					ReconstructedStroke s = new ReconstructedStroke(stroke.GetPoints(), (int) stroke.DrawingAttributes.Width, stroke.DrawingAttributes.Color, mode);
 					cutPacket.addReconstructedStroke(s);
 				}
 				connectionManager.send(cutPacket);

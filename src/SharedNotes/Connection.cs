@@ -225,7 +225,7 @@ namespace SharedNotes {
 					myReadBuffer.Read(bytes, 0, bytes.Length);
 					for(int i = 0;i<bytes.Length;i++) {
 						int sV = (bytes.Length - i - 1) * 8;
-						packetSize += System.Convert.ToInt32(bytes[i]) * (int) Math.Pow(2, sV);
+						packetSize += bytes[i] * (int) Math.Pow(2, sV);
 					}
 
 					//read the packet with byte size determined

@@ -682,12 +682,11 @@ namespace SharedNotes
 				lock (clientInk) {
 					ArrayList points = deletePacket.Data;
 			
-					int[] tmp = (int[]) points.ToArray(typeof(int));
 
-					Point[] deletePoints = getPoints(tmp, deletePacket.PacketPropertyCount);
+					Point[] deletePoints = getPoints((int[]) points.ToArray(typeof(int)), deletePacket.PacketPropertyCount);
 
 					if (deletePacket.EraserMode == InkOverlayEraserMode.StrokeErase) {
-						hasNewStroke = ProcessStrokeDeletion(deletePoints, ref clientInk);
+						hasNewStroke = ProcessStrokeDeletion(deletePoints, clientInk);
 					} else {
 						hasNewStroke = ProcessPointEraseDeletion(deletePoints, clientInk, deletePacket.EraserSize);
 					}
@@ -706,12 +705,11 @@ namespace SharedNotes
 				lock (ink) {
 					ArrayList points = deletePacket.Data;
 
-					int[] tmp = (int[]) points.ToArray(typeof(int));
 
-					Point[] deletePoints = getPoints(tmp, deletePacket.PacketPropertyCount);
+					Point[] deletePoints = getPoints((int[]) points.ToArray(typeof(int)), deletePacket.PacketPropertyCount);
 					 
 					if (deletePacket.EraserMode == InkOverlayEraserMode.StrokeErase) {
-						hasNewStroke = ProcessStrokeDeletion(deletePoints, ref ink);
+						hasNewStroke = ProcessStrokeDeletion(deletePoints, ink);
 					} else {
 						hasNewStroke = ProcessPointEraseDeletion(deletePoints, ink, deletePacket.EraserSize);
 					}
@@ -723,14 +721,11 @@ namespace SharedNotes
 			}
 		}
 
-		private bool ProcessStrokeDeletion(Point[] points, ref Microsoft.Ink.Ink clientsInkCollection) {
+		private bool ProcessStrokeDeletion(Point[] points, Microsoft.Ink.Ink clientsInkCollection) {
 			bool hasNewStroke = false;
 
 			for (int i=0; i<points.Length; i++) {
-				Point p = new Point(150, 150);
-				Graphics graphics = note2.CreateGraphics();
-				graphics.Dispose();
-				Strokes hitResult = clientsInkCollection.HitTest(points[i], p.X);
+				Strokes hitResult = clientsInkCollection.HitTest(points[i], 150);
 				foreach (Stroke stroke in hitResult) {
 					hasNewStroke = true;
 					clientsInkCollection.DeleteStroke(stroke);
@@ -817,9 +812,8 @@ namespace SharedNotes
 				lock (clientsInk) {
 					ArrayList points = (ArrayList) pendingInk[packet.IpAddress];
 
-					int[] tmp=(int[]) points.ToArray(typeof(int));
 				
-					Point[] mPoints=getPoints(tmp, packet.PacketPropertyCount);
+					Point[] mPoints=getPoints((int[]) points.ToArray(typeof(int)), packet.PacketPropertyCount);
 
 					Microsoft.Ink.Ink clientsInkCollection;
 					if (clientsInk.ContainsKey(packet.IpAddress)) {
@@ -866,13 +860,12 @@ namespace SharedNotes
 							lock(clientsInkCollection) {
 								ArrayList points = deleteDataPacket.Data;
 			
-								int[] tmp = (int[]) points.ToArray(typeof(int));
 
-								Point[] deletePoints = getPoints(tmp, deleteDataPacket.PacketPropertyCount);
+								Point[] deletePoints = getPoints((int[]) points.ToArray(typeof(int)), deleteDataPacket.PacketPropertyCount);
 
 								bool hasNewStroke = false;
 								if (deleteDataPacket.EraserMode == InkOverlayEraserMode.StrokeErase) {
-									hasNewStroke = ProcessStrokeDeletion(deletePoints, ref clientsInkCollection);
+									hasNewStroke = ProcessStrokeDeletion(deletePoints, clientsInkCollection);
 								} else {
 									hasNewStroke = ProcessPointEraseDeletion(deletePoints, clientsInkCollection, deleteDataPacket.EraserSize);
 								}

@@ -1336,16 +1336,15 @@ namespace SharedNotes
 		}
 
 		private void listUsersPrivacy_ItemCheck(object sender, ItemCheckEventArgs e) {
-			int i = e.Index;
-			string address = (string) listUsersPrivacy.Items[i];
+			string userName = (string) listUsersPrivacy.Items[e.Index];
 			if(e.NewValue==CheckState.Checked){
 
-				if(clientsNameToIP.ContainsKey(address)){
-					filteredIPs.Add(clientsNameToIP[address]);
+				if(clientsNameToIP.ContainsKey(userName)){
+					filteredIPs.Add(clientsNameToIP[userName]);
 
 				}
 			}else{
-				filteredIPs.Remove(clientsNameToIP[address]);
+				filteredIPs.Remove(clientsNameToIP[userName]);
 			}
 			this.Refresh();
 		}
